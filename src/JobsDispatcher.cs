@@ -166,8 +166,8 @@ namespace AutoOCRCSCL
         }
 
         /// <summary>
-        /// CollectFiles blocks until every worker has exited, so the connection check thread starts
-        /// only after processing.
+        /// The connection check thread starts before CollectFiles, which blocks until every worker
+        /// has exited, so a server lost during processing stops the workers.
         /// </summary>
         public void Start()
         {
@@ -178,13 +178,13 @@ namespace AutoOCRCSCL
                     ProcessId.Id = Convert.ToInt32(regKey.GetValue("LastJobID", 1));
                 }
             }
-            CollectFiles();
-
             new Thread(TestingConnection)
             {
                 CurrentCulture = Thread.CurrentThread.CurrentCulture,
                 CurrentUICulture = Thread.CurrentThread.CurrentUICulture
             }.Start();
+
+            CollectFiles();
         }
         /// <summary>
         /// Checks the server every 5 seconds. The first failure stops processing and sets the exit
@@ -295,11 +295,10 @@ namespace AutoOCRCSCL
                             {
                                 if (path.Contains(';'))
                                 {
-                                    // A line with ";" but only one non-empty part throws here. The
-                                    // outer catch then stops reading the rest of the list.
+                                    // A line with ";" but only one non-empty part has no output.
                                     string[] paths = path.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                                     inPath = paths[0];
-                                    outPath = paths[1];
+                                    outPath = paths.Length > 1 ? paths[1] : "";
                                     fileExt = Path.GetExtension(inPath);
                                     AddJobs(ref tempJobsList, fileExt, inPath, delInFile, outPath, subfolders, errorFolder, maxAttempts, waitingTime, profile, skipLockedFile);
                                 }
@@ -361,14 +360,14 @@ namespace AutoOCRCSCL
                 // With no output given, the result goes beside the input. For example,
                 // C:\scan\a.tif becomes C:\scan\a.pdf.
                 if (string.IsNullOrWhiteSpace(outPath))
-                    outPath = inPath.Replace(Path.GetExtension(inPath).ToLower(), ".pdf");
+                    outPath = Path.ChangeExtension(inPath, ".pdf");
                 else
                 {
                     // An output that does not end in .pdf or .{origext} is treated as a folder,
-                    // and the input name is appended to it.
+                    // and the input name with a .pdf extension is appended to it.
                     if (!(Path.GetExtension(outPath).ToLower() == ".pdf") &&
                         (Path.GetExtension(outPath).ToLower() != ".{origext}"))
-                        outPath = Path.Combine(outPath, Path.GetFileName(inPath));
+                        outPath = Path.Combine(outPath, Path.GetFileNameWithoutExtension(inPath) + ".pdf");
                     // A concrete output name is passed as NewFileName, so any placeholders in it
                     // are expanded when the result is saved.
                     if (!(outPath.Contains('*') || outPath.Contains('?')))
@@ -403,12 +402,9 @@ namespace AutoOCRCSCL
                     outPath = Path.GetDirectoryName(outPath);
                 }
 
-                // This replaces the field, so later calls on this dispatcher search with this
-                // pattern instead of the defaults.
-                if (isWildcard)
-                    filters = new string[] { Path.GetFileName(inPath) };
-
-                foreach (string filter in filters)
+                // A wildcard's pattern is used for this call alone, so later calls on this
+                // dispatcher still search with the defaults.
+                foreach (string filter in isWildcard ? new string[] { Path.GetFileName(inPath) } : filters)
                     AddFilesToList(ref tempListFiles, inPath, delInFile, outPath, processSubfolders, errorFolder, maxAttempts,
                         waitingTime, profile, filter, skipLockedFile, isWildcard, ExportFileName);
             }
