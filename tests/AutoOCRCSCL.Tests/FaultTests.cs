@@ -1,0 +1,66 @@
+using System.IO;
+using System.Drawing.Imaging;
+using Xunit;
+
+namespace AutoOCRCSCL.Tests
+{
+    /// <summary>Faults once found in the job flow.</summary>
+    public class FaultTests : Harness
+    {
+        public FaultTests()
+        {
+            StartService();
+        }
+
+        [Fact]
+        public void ServiceLostDuringTheRunStopsTheWorkers()
+        {
+            Set("MaxThreads", 1);
+            for (int i = 0; i < 4; i++)
+                Image("in/page" + i + ".png", "page words " + i);
+            string output = Path.Combine(Dir, "out");
+
+            var run = Start("/src=" + Path.Combine(Dir, "in"), "/dst=" + output, "/log=" + Log);
+            WaitFor(() => Directory.Exists(output) && Directory.GetFiles(output).Length > 0);
+            StopService();
+
+            Assert.Equal(Failed, Wait(run));
+            Assert.NotEmpty(Logged("ConnectionFalied"));
+            Assert.True(Directory.GetFiles(output).Length < 4);
+        }
+
+        [Fact]
+        public void UpperCaseExtensionGivesPdfBesideTheInput()
+        {
+            string scan = Image("SCAN.TIF", "upper words", ImageFormat.Tiff);
+
+            Assert.Equal(0, Run("/src=" + scan, "/log=" + Log));
+            Assert.Contains("upper", PdfText(Path.Combine(Dir, "SCAN.pdf")));
+            Assert.False(File.Exists(Path.Combine(Dir, "SCAN_1.TIF")));
+        }
+
+        [Fact]
+        public void FolderLineAfterWildcardLineUsesAllTypes()
+        {
+            Image("a/one.png", "one words");
+            Image("b/two.jpg", "two words", ImageFormat.Jpeg);
+            string list = Path.Combine(Dir, "list.txt");
+            File.WriteAllLines(list, new[] { Path.Combine(Dir, "a", "*.png"), Path.Combine(Dir, "b") });
+
+            Assert.Equal(0, Run("/src=" + list, "/log=" + Log));
+            Assert.True(File.Exists(Path.Combine(Dir, "a", "one.pdf")));
+            Assert.Contains("two", PdfText(Path.Combine(Dir, "b", "two.pdf")));
+        }
+
+        [Fact]
+        public void ListLineWithEmptyOutputMeansNoOutput()
+        {
+            string list = Path.Combine(Dir, "list.txt");
+            File.WriteAllLines(list, new[] { Image("c.png", "third words") + ";", Image("d.png", "fourth words") });
+
+            Assert.Equal(0, Run("/src=" + list, "/log=" + Log));
+            Assert.Contains("third", PdfText(Path.Combine(Dir, "c.pdf")));
+            Assert.Contains("fourth", PdfText(Path.Combine(Dir, "d.pdf")));
+        }
+    }
+}

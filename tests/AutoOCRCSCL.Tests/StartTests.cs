@@ -1,0 +1,71 @@
+using System.IO;
+using Xunit;
+
+namespace AutoOCRCSCL.Tests
+{
+    /// <summary>Start, options and registry settings.</summary>
+    public class StartTests : Harness
+    {
+        [Fact]
+        public void UnreachableServiceStopsWithConnectionFailed()
+        {
+            Set("ServiceURL", "https://localhost:" + FreePort() + "/AutoOCRService2/");
+
+            Assert.Equal(Failed, Run("/src=" + Image("scan.png", "words"), "/log=" + Log));
+            Assert.Contains(LogLines(), l => l.Contains(Text("ConnectionFalied")) && l.Contains(Text("CLStopped")));
+        }
+
+        [Fact]
+        public void MissingSourceStops()
+        {
+            StartService();
+
+            Assert.Equal(Failed, Run("/log=" + Log));
+            Assert.Contains(LogLines(), l => l.Contains(Text("ParameterSRC")) && l.Contains(Text("CLStopped")));
+        }
+
+        [Fact]
+        public void LanguageOptionIsStored()
+        {
+            Set("ServiceURL", "https://localhost:" + FreePort() + "/AutoOCRService2/");
+
+            Run("/src=" + Path.Combine(Dir, "none.png"), "/lang=DE", "/log=" + Log);
+            Assert.Equal("2", Get("language"));
+            Run("/src=" + Path.Combine(Dir, "none.png"), "/lang=EN", "/log=" + Log);
+            Assert.Equal("1", Get("language"));
+        }
+
+        [Fact]
+        public void EncryptedPasswordAndProfiles()
+        {
+            StartService("--password", "s3cret pass", "--profile", "First=eng", "--profile", "Second=eng");
+            Set("password", Encrypt("s3cret pass"));
+            string scan = Image("scan.png", "profile words");
+
+            Assert.Equal(0, Run("/src=" + scan, "/log=" + Log));
+            Assert.Contains(Logged("eventDownload"), l => l.EndsWith(";First;"));
+
+            string second = Path.Combine(Dir, "second.log");
+            Assert.Equal(0, Run("/src=" + scan, "/config=Second", "/log=" + second));
+            Assert.Contains(Logged("eventDownload", second), l => l.EndsWith(";Second;"));
+
+            Set("password", Encrypt("wrong"));
+            string third = Path.Combine(Dir, "third.log");
+            Assert.Equal(Failed, Run("/src=" + scan, "/log=" + third));
+            Assert.NotEmpty(Logged("ConnectionFalied", third));
+        }
+
+        [Fact]
+        public void JobNumbersContinueFromTheLastRun()
+        {
+            StartService();
+            string scan = Image("scan.png", "numbered words");
+
+            Assert.Equal(0, Run("/src=" + scan, "/log=" + Log));
+            Assert.Contains(Logged("eventDownload"), l => l.Contains(";#1;"));
+            string second = Path.Combine(Dir, "second.log");
+            Assert.Equal(0, Run("/src=" + scan, "/log=" + second));
+            Assert.Contains(Logged("eventDownload", second), l => l.Contains(";#2;"));
+        }
+    }
+}
