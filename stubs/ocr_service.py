@@ -7,7 +7,7 @@ pdftoppm first). Status codes: 1 queued, 2 converting, 4 result ready, 6 failed.
 
     python3 stubs/ocr_service.py [--port 8001] [--user admin] [--password autoocr] [--profile NAME=LANG ...]
 """
-import argparse, base64, glob, http.server, os, queue, shutil, ssl, subprocess, sys, tempfile, threading, uuid
+import argparse, base64, glob, http.server, os, queue, shutil, ssl, subprocess, tempfile, threading, uuid
 import xml.etree.ElementTree as ET
 from xml.sax.saxutils import escape
 
