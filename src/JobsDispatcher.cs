@@ -373,8 +373,9 @@ namespace AutoOCRCSCL
                     if (!(outPath.Contains('*') || outPath.Contains('?')))
                         ExportFileName = Path.GetFileName(outPath);
                 }
+                // A wildcard output name ("*.pdf") gives the input's name with a .pdf extension.
                 if (outPath.Contains('*') || outPath.Contains('?'))
-                    outPath = Path.Combine(Path.GetDirectoryName(outPath), Path.GetFileName(inPath));
+                    outPath = Path.Combine(Path.GetDirectoryName(outPath), Path.GetFileNameWithoutExtension(inPath) + ".pdf");
 
                 // A ".lock" file beside the input, left by an earlier skipped run, keeps the file
                 // out of the queue.
@@ -395,10 +396,12 @@ namespace AutoOCRCSCL
             }
             else if (ext.ToUpper() == "" | isWildcard)
             {
-                // An output with an extension is split into a folder and a name template.
+                // An output with an extension is split into a folder and a name template. A name
+                // with wildcards ("*.pdf") is no template, so each result keeps its input's name.
                 if (!string.IsNullOrWhiteSpace(Path.GetExtension(outPath)))
                 {
-                    ExportFileName = Path.GetFileName(outPath);
+                    if (!(outPath.Contains('*') || outPath.Contains('?')))
+                        ExportFileName = Path.GetFileName(outPath);
                     outPath = Path.GetDirectoryName(outPath);
                 }
 

@@ -53,6 +53,20 @@ namespace AutoOCRCSCL.Tests
         }
 
         [Fact]
+        public void WildcardOutputNamesEachResultAfterItsInput()
+        {
+            string one = Image("one.png", "one words");
+            Assert.Equal(0, Run("/src=" + one, "/dst=" + Path.Combine(Dir, "o1", "*.pdf"), "/log=" + Log));
+            Assert.Contains("one", PdfText(Path.Combine(Dir, "o1", "one.pdf")));
+
+            Image("f/two.png", "two words");
+            Image("f/three.jpg", "three words", ImageFormat.Jpeg);
+            Assert.Equal(0, Run("/src=" + Path.Combine(Dir, "f"), "/dst=" + Path.Combine(Dir, "o2", "*.pdf"), "/log=" + Log));
+            Assert.Contains("two", PdfText(Path.Combine(Dir, "o2", "two.pdf")));
+            Assert.Contains("three", PdfText(Path.Combine(Dir, "o2", "three.pdf")));
+        }
+
+        [Fact]
         public void ListLineWithEmptyOutputMeansNoOutput()
         {
             string list = Path.Combine(Dir, "list.txt");
