@@ -20,7 +20,7 @@ jobs, jobs_lock, work = {}, threading.Lock(), queue.Queue()
 
 
 def run(cmd):
-    done = subprocess.run(cmd, capture_output=True, text=True)
+    done = subprocess.run(cmd, capture_output=True, text=True, errors="replace")
     if done.returncode != 0:
         lines = (done.stderr or done.stdout).strip().splitlines()
         raise RuntimeError(lines[-1] if lines else cmd[0] + " failed")
