@@ -25,14 +25,17 @@ namespace AutoOCRCSCL.Tests
         }
 
         [Fact]
-        public void LanguageOptionIsStored()
+        public void LanguageOptionIsStoredAndSetsTheLogLanguage()
         {
             Set("ServiceURL", "https://localhost:" + FreePort() + "/AutoOCRService2/");
 
             Run("/src=" + Path.Combine(Dir, "none.png"), "/lang=DE", "/log=" + Log);
             Assert.Equal("2", Get("language"));
-            Run("/src=" + Path.Combine(Dir, "none.png"), "/lang=EN", "/log=" + Log);
+            Assert.Contains(LogLines(), l => l.Contains("Die Verbindung zum Server ist fehlgeschlagen") && l.Contains(";Verarbeitung angehalten;"));
+            string english = Path.Combine(Dir, "en.log");
+            Run("/src=" + Path.Combine(Dir, "none.png"), "/lang=EN", "/log=" + english);
             Assert.Equal("1", Get("language"));
+            Assert.Contains(LogLines(english), l => l.Contains(Text("ConnectionFalied")) && l.Contains(Text("CLStopped")));
         }
 
         [Fact]
