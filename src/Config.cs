@@ -442,6 +442,7 @@ namespace AutoOCRCSCL
                     bool enableSystemWebProxy   = false;
                     bool bypassProxyOnLocal     = false;
                     string proxAddress          = "";
+                    SetupProxy(out enableSystemWebProxy, out proxAddress, out bypassProxyOnLocal);
 
 
                     if (String.IsNullOrEmpty(userName) && String.IsNullOrEmpty(password))

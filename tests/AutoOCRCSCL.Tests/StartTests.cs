@@ -1,4 +1,8 @@
+using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace AutoOCRCSCL.Tests
@@ -36,6 +40,27 @@ namespace AutoOCRCSCL.Tests
             Run("/src=" + Path.Combine(Dir, "none.png"), "/lang=EN", "/log=" + english);
             Assert.Equal("1", Get("language"));
             Assert.Contains(LogLines(english), l => l.Contains(Text("ConnectionFalied")) && l.Contains(Text("CLStopped")));
+        }
+
+        [Fact]
+        public void ProxyFromTheRegistryIsUsed()
+        {
+            var proxy = new TcpListener(IPAddress.Loopback, 0);
+            proxy.Start();
+            Set("ProxyEnabled", "True");
+            Set("ProxyAddress", "http://127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port);
+            // Mono sends nothing for localhost through a proxy: only the proxy reaches this name.
+            Set("ServiceURL", "https://ocr.invalid:" + FreePort() + "/AutoOCRService2/");
+
+            Process run = Start("/src=" + Image("scan.png", "words"), "/log=" + Log);
+            Task<TcpClient> accepted = proxy.AcceptTcpClientAsync();
+            string request = null;
+            if (accepted.Wait(60000))
+                using (TcpClient client = accepted.Result)
+                    request = new StreamReader(client.GetStream()).ReadLine();
+            proxy.Stop();
+            Wait(run);
+            Assert.StartsWith("CONNECT ocr.invalid:", request);
         }
 
         [Fact]
