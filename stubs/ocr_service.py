@@ -5,7 +5,7 @@ Not the real service: a small SOAP 1.1 server over HTTPS on localhost that serve
 operations the client calls, and converts for real with tesseract (PDF input is rasterised with
 pdftoppm first). Status codes: 1 queued, 2 converting, 4 result ready, 6 failed.
 
-    python3 stubs/ocr_service.py [--port 8001] [--user admin] [--password autoocr] [--profile NAME=LANG ...]
+    python3 stubs/ocr_service.py [--port 8001] [--user admin] [--password autoocr] [--profile NAME=LANG ...] [--cert FILE]
 """
 import argparse, base64, glob, http.server, os, queue, shutil, ssl, subprocess, tempfile, threading, uuid
 import xml.etree.ElementTree as ET
@@ -142,15 +142,19 @@ def main():
     parser.add_argument("--user", default="admin")
     parser.add_argument("--password", default="autoocr")
     parser.add_argument("--profile", action="append", metavar="NAME=LANG")
+    parser.add_argument("--cert", metavar="FILE", help="also write the certificate here, for the client to trust")
     options = parser.parse_args()
     profiles = dict(p.split("=", 1) for p in (options.profile or ["Standard=eng"]))
 
     context = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
     folder = tempfile.mkdtemp(prefix="ocr-cert-")
     try:
-        run(["openssl", "req", "-x509", "-newkey", "rsa:2048", "-nodes", "-days", "2", "-subj", "/CN=localhost",
+        # A subject of its own for each certificate: Mono's store files them by the subject's hash.
+        run(["openssl", "req", "-x509", "-newkey", "rsa:2048", "-nodes", "-days", "2", "-subj", "/O=%s/CN=localhost" % uuid.uuid4(),
              "-keyout", os.path.join(folder, "key.pem"), "-out", os.path.join(folder, "cert.pem")])
         context.load_cert_chain(os.path.join(folder, "cert.pem"), os.path.join(folder, "key.pem"))
+        if options.cert:
+            shutil.copyfile(os.path.join(folder, "cert.pem"), options.cert)
     finally:
         shutil.rmtree(folder, ignore_errors=True)
 

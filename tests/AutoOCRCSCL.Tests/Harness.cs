@@ -77,14 +77,22 @@ namespace AutoOCRCSCL.Tests
             return port;
         }
 
-        /// <summary>Starts the stand-in and points the registry's ServiceURL at it.</summary>
-        protected void StartService(params string[] options)
+        protected void StartService(params string[] options) => StartService(true, options);
+
+        /// <summary>
+        /// Starts the stand-in, makes Mono's store of the (temporary) HOME trust its certificate
+        /// unless told not to, and points the registry's ServiceURL at it.
+        /// </summary>
+        protected void StartService(bool trusted, params string[] options)
         {
             int port = FreePort();
+            string cert = Path.Combine(Dir, "service.pem");
             service = Process.Start(new ProcessStartInfo("python3", string.Join(" ",
-                new[] { Path.Combine(Root, "stubs", "ocr_service.py"), "--port", port.ToString() }.Concat(options).Select(Quote)))
+                new[] { Path.Combine(Root, "stubs", "ocr_service.py"), "--port", port.ToString(), "--cert", cert }.Concat(options).Select(Quote)))
             { UseShellExecute = false, RedirectStandardOutput = true });
             Assert.StartsWith("listening", service.StandardOutput.ReadLine());
+            if (trusted)
+                Process.Start(new ProcessStartInfo("cert-sync", "--quiet --user " + Quote(cert)) { UseShellExecute = false }).WaitForExit();
             Set("ServiceURL", "https://localhost:" + port + "/AutoOCRService2/");
         }
 

@@ -11,12 +11,17 @@ namespace AutoOCRCSCL.Tests
     public class StartTests : Harness
     {
         [Fact]
-        public void UnreachableServiceStopsWithConnectionFailed()
+        public void UnreachableOrUntrustedServiceStopsWithConnectionFailed()
         {
             Set("ServiceURL", "https://localhost:" + FreePort() + "/AutoOCRService2/");
 
             Assert.Equal(Failed, Run("/src=" + Image("scan.png", "words"), "/log=" + Log));
             Assert.Contains(LogLines(), l => l.Contains(Text("ConnectionFalied")) && l.Contains(Text("CLStopped")));
+
+            StartService(false);
+            string untrusted = Path.Combine(Dir, "untrusted.log");
+            Assert.Equal(Failed, Run("/src=" + Path.Combine(Dir, "scan.png"), "/log=" + untrusted));
+            Assert.Contains(LogLines(untrusted), l => l.Contains(Text("ConnectionFalied")) && l.Contains("TrustFailure"));
         }
 
         [Fact]
