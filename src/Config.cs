@@ -237,7 +237,7 @@ namespace AutoOCRCSCL
 
                 if (!d.Contains(":") && !d.Contains("/") && !d.Contains("\\"))
                 {
-                    d = AutoOCRCSCL.AutoOCRHelper.CurrentDirectory() + "\\" + d + ".PDF";
+                    d = AutoOCRCSCL.AutoOCRHelper.CurrentDirectory() + "\\" + d + (System.IO.Path.HasExtension(d) ? "" : ".PDF");
                 }
                 _sourceFilePath = d;
             }
@@ -250,7 +250,7 @@ namespace AutoOCRCSCL
                 string d = GetParameterValue(value, "dst", false);
                 if (!string.IsNullOrWhiteSpace(d) && !d.Contains(":") && !d.Contains("/") && !d.Contains("\\"))
                 {
-                    d = AutoOCRCSCL.AutoOCRHelper.CurrentDirectory() + "\\" + d + ".PDF";
+                    d = AutoOCRCSCL.AutoOCRHelper.CurrentDirectory() + "\\" + d + (System.IO.Path.HasExtension(d) ? "" : ".PDF");
                 }
 
                 _destinationFilePath = d;
@@ -298,7 +298,7 @@ namespace AutoOCRCSCL
 
                 if (!string.IsNullOrWhiteSpace(d) && !d.Contains(":") && !d.Contains("/") && !d.Contains("\\"))
                 {
-                    d = AutoOCRCSCL.AutoOCRHelper.CurrentDirectory() + "\\" + d + ".PDF";
+                    d = AutoOCRCSCL.AutoOCRHelper.CurrentDirectory() + "\\" + d;
                 }
 
                 _errorsFolder = d;

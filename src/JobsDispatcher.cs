@@ -432,7 +432,7 @@ namespace AutoOCRCSCL
                 if (string.IsNullOrWhiteSpace(outFolder))
                     ExportFolder = Path.GetDirectoryName(file);
                 else
-                    if (subfolders) ExportFolder = Path.GetDirectoryName(file.Replace(inFolder, outFolder));
+                    if (subfolders) ExportFolder = Path.GetDirectoryName(file.Replace(isWildcard ? Path.GetDirectoryName(inFolder) : inFolder, outFolder));
                 string outFile = Path.GetFileNameWithoutExtension(file) + ".pdf";
 
                 if (!System.IO.File.Exists(Path.Combine(Path.GetDirectoryName(file), Path.GetFileName(file) + ".lock")))

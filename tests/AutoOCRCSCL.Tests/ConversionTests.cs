@@ -43,6 +43,11 @@ namespace AutoOCRCSCL.Tests
             Assert.Equal(0, Run("/src=" + Path.Combine(Dir, "in", "*.png"), "/log=" + Log));
             Assert.True(File.Exists(Path.Combine(Dir, "in", "match.pdf")));
             Assert.False(File.Exists(Path.Combine(Dir, "in", "other.pdf")));
+
+            Image("in/sub/low.png", "lower words");
+            Assert.Equal(0, Run("/src=" + Path.Combine(Dir, "in", "*.png"), "/subfolders=true", "/dst=" + Path.Combine(Dir, "out"), "/log=" + Log));
+            Assert.True(File.Exists(Path.Combine(Dir, "out", "match.pdf")));
+            Assert.True(File.Exists(Path.Combine(Dir, "out", "sub", "low.pdf")));
         }
 
         [Fact]
