@@ -157,7 +157,14 @@ namespace AutoOCRCSCL
             }
 
             if (!String.IsNullOrWhiteSpace(LogFilePath))
-                SaveToLog();
+                try
+                {
+                    SaveToLog();
+                }
+                catch
+                {
+                    ExitStatusCode = -1;
+                }
         }
 
         private void AddRecordToLog(int typeMessage, string errorKeyword, string shortText, string inFile, string profile, string errorMessage, string action, string endFolder)
@@ -217,7 +224,7 @@ namespace AutoOCRCSCL
                         logFile.Close();
                     }
                 }
-                catch { }
+                catch { ExitStatusCode = -1; }
             }
         }
 

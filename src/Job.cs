@@ -236,9 +236,9 @@ namespace AutoOCRCSCL
             }
         }
         /// <summary>
-        /// Runs on the calling thread even though the name says Async. Every exception is
-        /// swallowed, so a failed upload shows up only when the next status check returns 0 or an
-        /// error code.
+        /// Runs on the calling thread even though the name says Async. An exception from reading
+        /// the input or from the upload call reaches UploadFile, which records it as the job's
+        /// error.
         /// </summary>
         private void UploadJobAsync(object data)
         {
@@ -261,7 +261,7 @@ namespace AutoOCRCSCL
                 }
                 catch { ;}
             }
-            catch { ;}
+            catch { throw; }
             finally
             {
                 // Decrement the counter by 1

@@ -480,7 +480,8 @@ namespace AutoOCRCSCL
                 {
                     // A -1 always wins. Otherwise the first non-zero job code is kept. For
                     // example, codes 1 then -1 give -1, and codes 0 then 1 give 1.
-                    ExitStatusCode = job.ExitStatusCode == -1 ? -1 : ExitStatusCode == 0 ? job.ExitStatusCode : ExitStatusCode;
+                    if (job.ExitStatusCode == -1) ExitStatusCode = -1;
+                    else Interlocked.CompareExchange(ref ExitStatusCode, job.ExitStatusCode, 0);
                     AddError(job, job.Status == Job.jobStatus.stopped);
                     RemoveJob(job);
                 }
