@@ -3,7 +3,6 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using System.Linq;
-using SysException = System.Exception;
 
 namespace AutoOCRCSCL
 {
@@ -485,7 +484,7 @@ namespace AutoOCRCSCL
                     
                 }
             }
-            catch (SysException ex)
+            catch (Exception ex)
             {
                 client = null;
                 MessageBoxEx.Show("Initclient:" + ex.Message + "\r\n" + ex.StackTrace, Properties.Resources.AppName, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
