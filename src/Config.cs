@@ -116,9 +116,6 @@ namespace AutoOCRCSCL
                 {
                     foreach (ServiceReference1.EngineSettings s in arr)
                     {
-                        string d = s.SettingsName;
-                        if (!string.IsNullOrEmpty(s.Description))
-                            d = d + "(" + s.Description + ")";
                         engineSettings.Add(s);
                     }
 
@@ -243,7 +240,7 @@ namespace AutoOCRCSCL
 
                 if (!d.Contains(":") && !d.Contains("/") && !d.Contains("\\"))
                 {
-                    d = AutoOCRCSCL.AutoOCRHelper.CurrentDirectory() + "\\" + d + (System.IO.Path.HasExtension(d) ? "" : ".PDF");
+                    d = CurrentDirectory() + "\\" + d + (System.IO.Path.HasExtension(d) ? "" : ".PDF");
                 }
                 _sourceFilePath = d;
             }
@@ -256,7 +253,7 @@ namespace AutoOCRCSCL
                 string d = GetParameterValue(value, "dst", false);
                 if (!string.IsNullOrWhiteSpace(d) && !d.Contains(":") && !d.Contains("/") && !d.Contains("\\"))
                 {
-                    d = AutoOCRCSCL.AutoOCRHelper.CurrentDirectory() + "\\" + d + (System.IO.Path.HasExtension(d) ? "" : ".PDF");
+                    d = CurrentDirectory() + "\\" + d + (System.IO.Path.HasExtension(d) ? "" : ".PDF");
                 }
 
                 _destinationFilePath = d;
@@ -304,7 +301,7 @@ namespace AutoOCRCSCL
 
                 if (!string.IsNullOrWhiteSpace(d) && !d.Contains(":") && !d.Contains("/") && !d.Contains("\\"))
                 {
-                    d = AutoOCRCSCL.AutoOCRHelper.CurrentDirectory() + "\\" + d;
+                    d = CurrentDirectory() + "\\" + d;
                 }
 
                 _errorsFolder = d;
@@ -370,7 +367,7 @@ namespace AutoOCRCSCL
         internal static bool Overwrite { get; set; }
         private void SetOverwrite(string str)
         {
-            string val = str.Replace("/overwrite=", string.Empty).Replace("[\"]", string.Empty).Replace("[]", string.Empty).ToUpper().ToUpper();
+            string val = str.Replace("/overwrite=", string.Empty).Replace("[\"]", string.Empty).Replace("[]", string.Empty).ToUpper();
 
             Overwrite = val == "TRUE";
         }
@@ -378,7 +375,7 @@ namespace AutoOCRCSCL
         {
             string val = str.Replace("/del=", string.Empty).Replace("[\"]", string.Empty).Replace("[]", string.Empty).ToUpper();
 
-            _deleteInFile = val.ToUpper() == "TRUE";
+            _deleteInFile = val == "TRUE";
         }
         private void SetSkipLockedFile(string str)
         {
@@ -410,7 +407,7 @@ namespace AutoOCRCSCL
 
                 for (int i = 0; i < parameters.Count; i++)
                 {
-                    string str = parameters[i].ToString();
+                    string str = parameters[i];
 
                     if (str.ToLower().Contains("/src"))
                         SourceFilePath = str;

@@ -248,20 +248,15 @@ namespace AutoOCRCSCL
             {
                 UploadJobData uploadData = data as UploadJobData;
 
-                string tempSettingsFile = Path.Combine(Path.GetTempPath(), "sample_pes.xml");
-
-                string filePath = uploadData.FilePath;
-
                 AutoOCRCSCL.ServiceReference1.JobResult jobResult =
                     client.UploadJobEx3(uploadData.Ext.ToUpper(), uploadData.SettingsName, uploadData.MaxPages,
-                    uploadData.AdditionalOutput, uploadData.Label, System.IO.File.ReadAllBytes(filePath));
+                    uploadData.AdditionalOutput, uploadData.Label, System.IO.File.ReadAllBytes(uploadData.FilePath));
                 try
                 {
                     JobGuId = jobResult.JobGuid;
                 }
                 catch { ;}
             }
-            catch { throw; }
             finally
             {
                 // Decrement the counter by 1
@@ -330,11 +325,6 @@ namespace AutoOCRCSCL
                     {
                         try
                         {
-                            string tmpInFile = InputFile;
-                            string tmpLabel = Path.GetFileName(tmpInFile);
-
-                            string tmpExt = Path.GetExtension(tmpInFile).ToLower().TrimStart(new char[] { '.' });
-
                             if (client != null)
                             {
                                 // A value of -1 is sent as the page limit.
@@ -343,11 +333,11 @@ namespace AutoOCRCSCL
                                 // Build the UploadJobData object to pass as a parameter in UploadJobAsync
                                 UploadJobData uploadData = new UploadJobData()
                                 {
-                                    Ext = tmpExt,
+                                    Ext = Path.GetExtension(InputFile).ToLower().TrimStart(new char[] { '.' }),
                                     SettingsName = Profile,
                                     MaxPages = maxPages,
-                                    Label = tmpLabel,
-                                    FilePath = tmpInFile,
+                                    Label = Path.GetFileName(InputFile),
+                                    FilePath = InputFile,
                                     Priority = 5,
                                     GfiName = ""
                                 };
@@ -426,9 +416,8 @@ namespace AutoOCRCSCL
 
                 if (status == 4)
                 {
-                    string guid = JobGuId;
                     bool bIncludeAnnot = false;
-                    byte[] results = client.DownloadResult(guid, 0, bIncludeAnnot);
+                    byte[] results = client.DownloadResult(JobGuId, 0, bIncludeAnnot);
 
                     if (results == null || results.Length == 0)
                     {
@@ -602,8 +591,7 @@ namespace AutoOCRCSCL
         {
             try
             {
-                string jobGuid = JobGuId;
-                return client.GetStatus(jobGuid);
+                return client.GetStatus(JobGuId);
             }
             catch
             {

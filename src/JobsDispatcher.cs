@@ -262,7 +262,6 @@ namespace AutoOCRCSCL
         {
             string inPath = sourceFilePath;
             string outPath = destinationFilePath;
-            bool subfolders = processSubfolders;
             int maxAttempts = 1;
             int waitingTime = 5;
 
@@ -281,7 +280,7 @@ namespace AutoOCRCSCL
             // the folder branch after the error is logged.
             if (fileExt.ToUpper() == "" || allowedExts.Contains(fileExt.ToLower().Trim(new char[] { '.' })) | fileExt == ".*")
             {
-                AddJobs(ref tempJobsList, fileExt, inPath, delInFile, outPath, subfolders, errorFolder, maxAttempts, waitingTime, profile, skipLockedFile);
+                AddJobs(ref tempJobsList, fileExt, inPath, delInFile, outPath, processSubfolders, errorFolder, maxAttempts, waitingTime, profile, skipLockedFile);
             }
             else if (fileExt.ToUpper() == ".TXT")
             {
@@ -300,12 +299,12 @@ namespace AutoOCRCSCL
                                     inPath = paths[0];
                                     outPath = paths.Length > 1 ? paths[1] : "";
                                     fileExt = Path.GetExtension(inPath);
-                                    AddJobs(ref tempJobsList, fileExt, inPath, delInFile, outPath, subfolders, errorFolder, maxAttempts, waitingTime, profile, skipLockedFile);
+                                    AddJobs(ref tempJobsList, fileExt, inPath, delInFile, outPath, processSubfolders, errorFolder, maxAttempts, waitingTime, profile, skipLockedFile);
                                 }
                                 else
                                 {
                                     fileExt = Path.GetExtension(path);
-                                    AddJobs(ref tempJobsList, fileExt, path, delInFile, "", subfolders, errorFolder, maxAttempts, waitingTime, profile, skipLockedFile);
+                                    AddJobs(ref tempJobsList, fileExt, path, delInFile, "", processSubfolders, errorFolder, maxAttempts, waitingTime, profile, skipLockedFile);
                                 }
                             }
                         }
