@@ -236,18 +236,15 @@ namespace AutoOCRCSCL
             }
         }
         /// <summary>
-        /// Runs on the calling thread even though the name says Async. An exception from reading
-        /// the input or from the upload call reaches UploadFile, which records it as the job's
-        /// error.
+        /// An exception from reading the input or from the upload call reaches UploadFile, which
+        /// records it as the job's error.
         /// </summary>
-        private void UploadJobAsync(object data)
+        private void UploadJob(UploadJobData uploadData)
         {
             // Increment the counter by 1
             IncrementUploadCounter();
              try
             {
-                UploadJobData uploadData = data as UploadJobData;
-
                 AutoOCRCSCL.ServiceReference1.JobResult jobResult =
                     client.UploadJobEx3(uploadData.Ext.ToUpper(), uploadData.SettingsName, uploadData.MaxPages,
                     uploadData.AdditionalOutput, uploadData.Label, System.IO.File.ReadAllBytes(uploadData.FilePath));
@@ -330,7 +327,7 @@ namespace AutoOCRCSCL
                                 // A value of -1 is sent as the page limit.
                                 int maxPages = -1;
 
-                                // Build the UploadJobData object to pass as a parameter in UploadJobAsync
+                                // Build the UploadJobData object to pass as a parameter in UploadJob
                                 UploadJobData uploadData = new UploadJobData()
                                 {
                                     Ext = Path.GetExtension(InputFile).ToLower().TrimStart(new char[] { '.' }),
@@ -342,7 +339,7 @@ namespace AutoOCRCSCL
                                     GfiName = ""
                                 };
 
-                                UploadJobAsync(uploadData);
+                                UploadJob(uploadData);
 
                                 // A fixed pause gives the server time to register the job before
                                 // the first status query.
@@ -416,8 +413,8 @@ namespace AutoOCRCSCL
 
                 if (status == 4)
                 {
-                    bool bIncludeAnnot = false;
-                    byte[] results = client.DownloadResult(JobGuId, 0, bIncludeAnnot);
+                    bool removeFile = false;
+                    byte[] results = client.DownloadResult(JobGuId, 0, removeFile);
 
                     if (results == null || results.Length == 0)
                     {
