@@ -441,30 +441,30 @@ namespace AutoOCRCSCL
                 if (client == null)
                 {
                     string endPointString       = "basicHttpBindingSSL_IAutoOCRService2";
-                    bool proxyCred              = true;
-                    bool enableSystemWebProxy   = false;
+                    bool useCredentials         = true;
+                    bool proxyEnabled           = false;
                     bool bypassProxyOnLocal     = false;
                     string proxAddress          = "";
-                    SetupProxy(out enableSystemWebProxy, out proxAddress, out bypassProxyOnLocal);
+                    SetupProxy(out proxyEnabled, out proxAddress, out bypassProxyOnLocal);
 
 
                     if (String.IsNullOrEmpty(userName) && String.IsNullOrEmpty(password))
                     {
                         endPointString = "basicHttpBinding_IAutoOCRService2";
-                        proxyCred = false;
+                        useCredentials = false;
                     }
 
                     client = new ServiceReference1.AutoOCRService2Client(endPointString);
                     client.Endpoint.Address = new System.ServiceModel.EndpointAddress(serviceUrl);
 
-                    if (enableSystemWebProxy)
+                    if (proxyEnabled)
                     {
                         try
                         {
                             System.ServiceModel.BasicHttpBinding bhpb = client.Endpoint.Binding as System.ServiceModel.BasicHttpBinding;
                             if (bhpb != null)
                             {
-                                bhpb.UseDefaultWebProxy = !enableSystemWebProxy;
+                                bhpb.UseDefaultWebProxy = !proxyEnabled;
                                 bhpb.ProxyAddress = new Uri(proxAddress);
                                 bhpb.BypassProxyOnLocal = bypassProxyOnLocal;
                             }
@@ -473,7 +473,7 @@ namespace AutoOCRCSCL
                         {
                         }
                     }
-                    if (proxyCred == true)
+                    if (useCredentials == true)
                     {
                         client.ClientCredentials.UserName.UserName = userName;
                         client.ClientCredentials.UserName.Password = password;
