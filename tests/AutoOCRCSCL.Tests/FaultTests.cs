@@ -15,18 +15,27 @@ namespace AutoOCRCSCL.Tests
         [Fact]
         public void ServiceLostDuringTheRunStopsTheWorkers()
         {
+            // The .jpg is queued before the .png. The locked .png then keeps the worker waiting, so
+            // only the connection check can end the run once the service is gone.
             Set("MaxThreads", 1);
-            for (int i = 0; i < 4; i++)
-                Image("in/page" + i + ".png", "page words " + i);
+            Image("in/first.jpg", "first words", ImageFormat.Jpeg);
+            string locked = Image("in/second.png", "second words");
             string output = Path.Combine(Dir, "out");
+            Chattr("+i", locked);
+            try
+            {
+                var run = Start("/src=" + Path.Combine(Dir, "in"), "/dst=" + output, "/locked=wait", "/log=" + Log);
+                WaitFor(() => Directory.Exists(output) && Directory.GetFiles(output).Length > 0);
+                StopService();
 
-            var run = Start("/src=" + Path.Combine(Dir, "in"), "/dst=" + output, "/log=" + Log);
-            WaitFor(() => Directory.Exists(output) && Directory.GetFiles(output).Length > 0);
-            StopService();
-
-            Assert.Equal(Failed, Wait(run));
-            Assert.NotEmpty(Logged("ConnectionFalied"));
-            Assert.True(Directory.GetFiles(output).Length < 4);
+                Assert.Equal(Failed, Wait(run));
+                Assert.NotEmpty(Logged("ConnectionFalied"));
+                Assert.False(File.Exists(Path.Combine(output, "second.pdf")));
+            }
+            finally
+            {
+                Chattr("-i", locked);
+            }
         }
 
         [Fact]
