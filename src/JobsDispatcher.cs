@@ -419,10 +419,14 @@ namespace AutoOCRCSCL
             bool isWildcard, string newFileName)
         {
             string[] files = null;
+            // A wildcard is searched in its pattern's folder, which is also what the subfolder
+            // mirror replaces with the output folder.
+            string searchFolder = null;
             
             try
             {
-                files = Directory.GetFiles(isWildcard ? Path.GetDirectoryName(inFolder) : inFolder, filter, subfolders ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly);
+                searchFolder = isWildcard ? Path.GetDirectoryName(inFolder) : inFolder;
+                files = Directory.GetFiles(searchFolder, filter, subfolders ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly);
             }
             catch { ;}
             if (files != null) foreach (string file in files)
@@ -431,7 +435,7 @@ namespace AutoOCRCSCL
                 if (string.IsNullOrWhiteSpace(outFolder))
                     ExportFolder = Path.GetDirectoryName(file);
                 else
-                    if (subfolders) ExportFolder = Path.GetDirectoryName(file.Replace(isWildcard ? Path.GetDirectoryName(inFolder) : inFolder, outFolder));
+                    if (subfolders) ExportFolder = Path.GetDirectoryName(file.Replace(searchFolder, outFolder));
                 string outFile = Path.GetFileNameWithoutExtension(file) + ".pdf";
 
                 if (!System.IO.File.Exists(Path.Combine(Path.GetDirectoryName(file), Path.GetFileName(file) + ".lock")))
